@@ -82,13 +82,13 @@ namespace Paseo
             float ancho;
             var malla = Malla.Lamina(Datos, alto, espesor, out ancho);
             Ancho = ancho;
-            impresion = mat.Textura(Texturas.impresion, impreso: true, suavidad: 0.45f);
+            impresion = mat.Textura(Texturas.impresion, recorte: true, brillo: 0.45f);
             Formas.Objeto("lamina", contenido, malla, new[]
             {
                 impresion,
-                mat.Textura(Texturas.silueta, impreso: true, suavidad: 0.5f),
-                mat.Textura(Texturas.dorso, impreso: true, suavidad: 0.25f),
-                mat.ColorLamina(Formas.Vinilo, suavidad: 0.4f),
+                mat.Textura(Texturas.silueta, recorte: true, brillo: 0.5f),
+                mat.Textura(Texturas.dorso, recorte: true, brillo: 0.25f),
+                mat.ColorLamina(Formas.Vinilo, brillo: 0.4f),
             });
             if (Datos.animado && Datos.cuadros > 1)
             {
@@ -114,20 +114,20 @@ namespace Paseo
             Alto = altoTotal;
             Ancho = anchoTotal;
 
-            impresion = mat.Textura(Texturas.impresion, impreso: true, suavidad: 0.35f);
+            impresion = mat.Textura(Texturas.impresion, recorte: true, brillo: 0.35f);
             var ficha = Formas.Objeto("lamina", contenido, malla, new[]
             {
                 impresion,
-                mat.Textura(Texturas.silueta, impreso: true, suavidad: 0.4f),
-                mat.Textura(Texturas.dorso, impreso: true, suavidad: 0.25f),
-                mat.ColorLamina(Formas.Vinilo, suavidad: 0.3f),
+                mat.Textura(Texturas.silueta, recorte: true, brillo: 0.4f),
+                mat.Textura(Texturas.dorso, recorte: true, brillo: 0.25f),
+                mat.ColorLamina(Formas.Vinilo, brillo: 0.3f),
             });
             ficha.transform.localPosition = new Vector3(0f, liston + margen, -0.008f);
 
             var blanco = new Color(0.95f, 0.94f, 0.9f);
             var madera = new Color(0.3f, 0.21f, 0.15f);
-            Formas.Objeto("paspartu", contenido, Malla.Plano(L * 2f, A * 2f, 0.5f, suavidad: 0f),
-                new[] { mat.ColorLamina(blanco, suavidad: 0.05f) }).transform.localPosition = new Vector3(0f, liston, 0f);
+            Formas.Objeto("paspartu", contenido, Malla.Plano(L * 2f, A * 2f, 0.5f, py: 0f),
+                new[] { mat.ColorLamina(blanco, brillo: 0.05f) }).transform.localPosition = new Vector3(0f, liston, 0f);
             var marco = mat.ColorLamina(madera, 0.45f);
             Formas.Cubo(contenido, new Vector3(0f, altoTotal * 0.5f, 0.009f),
                 new Vector3(anchoTotal - 0.01f, altoTotal - 0.01f, 0.012f),
@@ -144,7 +144,7 @@ namespace Paseo
 
             // La ficha del dorso, detrás de la lámina.
             var ficha2 = Formas.Objeto("ficha-del-dorso", contenido, Malla.Dorso(Datos, alto * 0.8f),
-                new[] { mat.Textura(Texturas.dorso, impreso: true, suavidad: 0.2f) });
+                new[] { mat.Textura(Texturas.dorso, recorte: true, brillo: 0.2f) });
             ficha2.transform.localPosition = new Vector3(0f, liston + margen + alto * 0.1f, 0.0155f);
 
             if (Datos.animado && Datos.cuadros > 1)
@@ -161,7 +161,7 @@ namespace Paseo
             Ancho = ancho;
 
             float fase0 = Random.value * 6f;
-            var malla = Malla.Tela(ancho, alto, 18, segmentosV: 26);
+            var malla = Malla.Tela(ancho, alto, 18, ny: 26);
             Formas.Objeto("tela", contenido, malla, new[]
             {
                 mat.Tela(Texturas.estandarte, ancho, fase0),
@@ -209,7 +209,7 @@ namespace Paseo
             halo = mat.Halo(sigueSilueta ? null : Texturas.silueta, sigueSilueta);
             foreach (var sentido in new[] { 1f, -1f })
             {
-                var h = Formas.Objeto("halo", contenido, Malla.Plano(tamano.x, tamano.y, 0.5f, suavidad: 0.5f), new[] { halo });
+                var h = Formas.Objeto("halo", contenido, Malla.Plano(tamano.x, tamano.y, 0.5f, py: 0.5f), new[] { halo });
                 h.transform.localPosition = centro + Vector3.forward * recesoZ * sentido;
                 h.transform.localScale = new Vector3(1f, 1f, sentido);
                 h.SetActive(false);
@@ -304,4 +304,7 @@ namespace Paseo
             Raiz.localRotation = Quaternion.Euler(balanceo, giro, cabeceo);
         }
     }
+
+    /// Cómo se arma una obra: lámina fina, cuerpo grueso, cuadro enmarcado o estandarte de tela.
+    public enum Estilo { Lamina, Cuerpo, Cuadro, Estandarte }
 }

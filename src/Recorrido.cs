@@ -109,7 +109,7 @@ namespace Paseo
             camRiel = NuevaCamara("Cam paseo guiado");
             dolly = camRiel.gameObject.AddComponent<CinemachineSplineDolly>();
             dolly.Spline = camino.Contenedor;
-            dolly.SplineSettings.Units = UnityEngine.Splines.PathIndexUnit.Distance;
+            dolly.SplineSettings.Units = UnityEngine.Splines.PathIndexUnit.Normalized;
             dolly.SplineOffset = new Vector3(0, 1.62f, 0);
 
             var aim = camRiel.gameObject.AddComponent<CinemachineRotationComposer>();
@@ -941,4 +941,7 @@ namespace Paseo
 
         static bool SobreInterfaz() => EventSystem.current != null && EventSystem.current.IsPointerOverGameObject();
     }
+
+    /// <summary>Las tres formas de recorrer la sala, en el orden de sus botones.</summary>
+    public enum Modo { Guiado, Libre, Saltos }
 }
