@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using Paseo.Ejemplo;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -42,6 +45,24 @@ namespace Paseo.Tests
             foreach (var o in ordenes) Anfitrion.Ejecutar(o);
             return Salida.Substring(desde);
         }
+
+        /// <summary>Corre cuadros hasta que se cumpla la condición, o hasta el máximo de segundos.</summary>
+        public bool Esperar(Func<bool> condicion, float maximo = 30f)
+        {
+            for (float t = 0f; t < maximo && !condicion(); t += Anfitrion.Cuadro) Escena.Avanzar(Anfitrion.Cuadro);
+            return condicion();
+        }
+
+        /// <summary>El primer objeto de la escena con ese nombre, activo o no.</summary>
+        public static Transform Objeto(string nombre) =>
+            UnityEngine.Object.FindObjectsOfType<Transform>(true).First(t => t.name == nombre);
+
+        /// <summary>Si el botón de esa etiqueta está marcado (en tinta, como el modo o el ángulo activos).</summary>
+        public static bool Marcado(string etiqueta) =>
+            UnityEngine.Object.FindObjectsOfType<Button>(true).First(b => b.GetComponentInChildren<Text>().text == etiqueta)
+                .GetComponent<Image>().color.r < 0.2f;
+
+        public Vector3 Camara => Rec.Camara.transform.position;
 
         public void Dispose() => Console.SetOut(antes);
     }
