@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's audio, written from the callers in src/: clips keep their samples, and
 // the loudspeaker is the console, where each sound played prints "♪ <clip name>" while the
-// listener's volume is above 0 and the source is not muted.
+// listener's volume is above 0.
 using System;
 
 namespace UnityEngine
@@ -34,20 +34,14 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float volume { get; set; } = 1f;
         public float spatialBlend { get; set; }
 
-        public void Play() => Sonar(clip);
-        public void PlayOneShot(AudioClip clip) => Sonar(clip);
-
-        void Sonar(AudioClip c)
+        public void Play()
         {
-            if (c != null && !mute) AudioListener.Sonar(c);
+            if (clip != null) AudioListener.Sonar(clip);
         }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => AudioListener.Sonar(clip);
     }
 
     public class AudioListener : Behaviour

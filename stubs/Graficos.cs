@@ -32,7 +32,6 @@ namespace UnityEngine
 
         public Rendering.IndexFormat indexFormat { get; set; }
         public Vector3[] vertices => vertices_.ToArray();
-        public Vector3[] normals => normales.ToArray();
 
         public int subMeshCount
         {
@@ -126,14 +125,12 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) => valores[name] = value;
-        public float GetFloat(string name) => valores.TryGetValue(name, out var v) ? v : 0f;
     }
 
     public class MaterialPropertyBlock
     {
         internal Dictionary<string, float> valores = new Dictionary<string, float>();
         public void SetFloat(string name, float value) => valores[name] = value;
-        public float GetFloat(string name) => valores.TryGetValue(name, out var v) ? v : 0f;
     }
 
     public class Renderer : Component
