@@ -70,7 +70,7 @@ namespace Paseo.Ejemplo
             }
             catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
             {
-                Console.WriteLine("Faltan números en la orden: " + linea.Trim());
+                Console.WriteLine("Orden incompleta o con números que no se leen: " + linea.Trim());
             }
         }
 
