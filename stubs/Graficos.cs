@@ -26,8 +26,7 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        readonly List<Vector3> vertices_ = new List<Vector3>(), normales = new List<Vector3>();
-        readonly List<Vector2> uvs = new List<Vector2>();
+        readonly List<Vector3> vertices_ = new List<Vector3>();
         readonly List<int[]> submallas = new List<int[]>();
 
         public Rendering.IndexFormat indexFormat { get; set; }
@@ -40,8 +39,8 @@ namespace UnityEngine
         }
 
         public void SetVertices(List<Vector3> v) { vertices_.Clear(); vertices_.AddRange(v); }
-        public void SetNormals(List<Vector3> n) { normales.Clear(); normales.AddRange(n); }
-        public void SetUVs(int channel, List<Vector2> uv) { uvs.Clear(); uvs.AddRange(uv); }
+        public void SetNormals(List<Vector3> n) { }
+        public void SetUVs(int channel, List<Vector2> uv) { }
         public void SetTriangles(List<int> triangles, int submesh) => submallas[submesh] = triangles.ToArray();
         public int[] GetTriangles(int submesh) => (int[])submallas[submesh].Clone();
         public void RecalculateBounds() { }
@@ -59,18 +58,16 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         static Texture2D blanca;
-        Color[] pixeles;
 
         public Texture2D(int width, int height, TextureFormat textureFormat = TextureFormat.RGBA32, bool mipChain = true)
         {
             this.width = width;
             this.height = height;
-            pixeles = new Color[width * height];
         }
 
         public static Texture2D whiteTexture => blanca ??= new Texture2D(4, 4) { name = "white" };
 
-        public void SetPixel(int x, int y, Color color) => pixeles[y * width + x] = color;
+        public void SetPixel(int x, int y, Color color) { }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
         /// <summary>Takes the size from a PNG's header; refuses (false) any bytes that are not a PNG.</summary>
@@ -82,7 +79,6 @@ namespace UnityEngine
             if (data[12] != 'I' || data[13] != 'H' || data[14] != 'D' || data[15] != 'R') return false;
             width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
             height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
-            pixeles = new Color[width * height];
             return true;
         }
     }
@@ -104,8 +100,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, float> valores = new Dictionary<string, float>();
-
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
         public Vector2 mainTextureScale { get; set; } = Vector2.one;
@@ -121,22 +115,18 @@ namespace UnityEngine
             mainTexture = source.mainTexture;
             mainTextureScale = source.mainTextureScale;
             mainTextureOffset = source.mainTextureOffset;
-            foreach (var kv in source.valores) valores[kv.Key] = kv.Value;
         }
 
-        public void SetFloat(string name, float value) => valores[name] = value;
+        public void SetFloat(string name, float value) { }
     }
 
     public class MaterialPropertyBlock
     {
-        internal Dictionary<string, float> valores = new Dictionary<string, float>();
-        public void SetFloat(string name, float value) => valores[name] = value;
+        public void SetFloat(string name, float value) { }
     }
 
     public class Renderer : Component
     {
-        Dictionary<string, float> bloque;
-
         public Material[] sharedMaterials { get; set; } = new Material[0];
 
         public Material sharedMaterial
@@ -145,11 +135,8 @@ namespace UnityEngine
             set => sharedMaterials = new[] { value };
         }
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties) =>
-            properties.valores = bloque != null ? new Dictionary<string, float>(bloque) : new Dictionary<string, float>();
-
-        public void SetPropertyBlock(MaterialPropertyBlock properties) =>
-            bloque = properties != null ? new Dictionary<string, float>(properties.valores) : null;
+        public void GetPropertyBlock(MaterialPropertyBlock properties) { }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
     }
 
     public class MeshRenderer : Renderer { }

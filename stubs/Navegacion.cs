@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.AI and Unity.AI.Navigation, written from the callers in src/: once a
 // surface is built, the walkable ground is the plane y = 0, and an agent walks straight to its
 // destination at its speed.
-using System.Collections.Generic;
-
 namespace UnityEngine.AI
 {
     public enum NavMeshCollectGeometry { RenderMeshes, PhysicsColliders }
@@ -16,7 +14,6 @@ namespace UnityEngine.AI
     {
         public const int AllAreas = -1;
         internal static bool construida;
-        static readonly Dictionary<int, float> costos = new Dictionary<int, float>();
 
         /// <summary>The ground point under <paramref name="sourcePosition"/>, if it lies within maxDistance of it.</summary>
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
@@ -25,13 +22,9 @@ namespace UnityEngine.AI
             return construida && Mathf.Abs(sourcePosition.y) <= maxDistance;
         }
 
-        public static void SetAreaCost(int areaIndex, float cost) => costos[areaIndex] = cost;
+        public static void SetAreaCost(int areaIndex, float cost) { }
 
-        internal static void Reiniciar()
-        {
-            construida = false;
-            costos.Clear();
-        }
+        internal static void Reiniciar() => construida = false;
     }
 
     public class NavMeshAgent : Behaviour
