@@ -55,8 +55,10 @@ namespace UnityEngine.AI
             velocity = Vector3.zero;
         }
 
+        /// <summary>As in Unity, a point off the walkable ground (none within the agent's height) is refused and the agent stays.</summary>
         public bool Warp(Vector3 newPosition)
         {
+            if (!NavMesh.SamplePosition(newPosition, out _, height, NavMesh.AllAreas)) return false;
             ResetPath();
             transform.position = newPosition;
             return true;

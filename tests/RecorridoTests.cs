@@ -188,6 +188,18 @@ namespace Paseo.Tests
         }
 
         [Fact]
+        public void LaCaminataLibreElegidaEnLaIntroQuedaEnElSuelo()
+        {
+            using var e = new Escenario();
+            e.Orden("esperar 1", "boton Caminata libre", "esperar 1");
+            Assert.Equal(1.6f, e.Camara.y, 2);
+            var antes = e.Camara;
+            e.Orden("tecla W 2");
+            Assert.Equal(1.6f, e.Camara.y, 2);
+            Assert.True(Vector3.Distance(antes, e.Camara) > 3f);
+        }
+
+        [Fact]
         public void LaAyudaSigueAlContextoYHLaEsconde()
         {
             using var e = new Escenario();
