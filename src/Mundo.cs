@@ -2,9 +2,10 @@
  * Assembles the walkable scene under a root transform: a grass slab with a floor collider, the
  * path ribbons, an entrance arch with sign panels, trees, the sun with ambient light, fog and
  * quality settings, and a NavMesh. Every tree is recorded in a static list, ocupados, which
- * Entrada and Ocupar also feed. Arboles tests new candidates against that list, so only points
- * registered before it runs are kept clear. Navegacion should run last, after the colliders exist,
- * because it gathers colliders under the root when it bakes.
+ * Entrada and Ocupar also feed and Suelo empties when a new world begins. Arboles tests new
+ * candidates against that list, so only points registered before it runs are kept clear.
+ * Navegacion should run last, after the colliders exist, because it gathers colliders under the
+ * root when it bakes.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -26,12 +27,14 @@ namespace Paseo
         private const float CostoPasto = 3f;
 
         /// <summary>
-        /// Entries pile up across calls, because nothing shown here ever clears the list.
+        /// Points kept clear of trees in the world being built; Suelo starts it empty.
         /// </summary>
         private static readonly List<Vector3> ocupados = new List<Vector3>();
 
         public static void Suelo(Transform raiz, Texture2D pasto, Materiales mat)
         {
+            // The ground is the first piece of a new world, so points from an earlier build go.
+            ocupados.Clear();
             // A 220 m square slab tiled every 7 m, centred at (10, 0, 20).
             GameObject suelo = Formas.Objeto("pasto", raiz,
                 Malla.Losa(220f, 220f, 7f, 30f),

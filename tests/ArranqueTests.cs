@@ -37,6 +37,17 @@ namespace Paseo.Tests
             }
         }
 
+        static Vector3[] Arboles() =>
+            Object.FindObjectsOfType<Transform>(true).Where(t => t.name == "arbol" && t.parent.name == "Mundo").Select(t => t.position).ToArray();
+
+        [Fact]
+        public void ArmarloOtraVezPlantaLosMismosArboles()
+        {
+            Vector3[] primera;
+            using (new Escenario()) primera = Arboles();
+            using (new Escenario()) Assert.Equal(primera, Arboles());
+        }
+
         [Fact]
         public void SinCatalogoSeQuedaEnLaPantallaDeCarga()
         {
