@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Paseo;
 using UnityEngine;
 
 namespace Paseo

@@ -38,7 +38,7 @@ namespace Paseo
             Largo = distancias[Muestras];
         }
 
-        Vector3 PosicionT(float t) => (Vector3)Contenedor.EvaluatePosition(t);
+        Vector3 PosicionT(float t) => Contenedor.EvaluatePosition(t);
 
         /// <summary>Una distancia llevada a la vuelta del anillo (0..Largo).</summary>
         public float Normalizar(float d) => Mathf.Repeat(d, Largo);
@@ -63,7 +63,7 @@ namespace Paseo
         /// <summary>Hacia dónde se camina a esa distancia (normalizado, en el plano).</summary>
         public Vector3 Direccion(float d)
         {
-            Vector3 tg = (Vector3)Contenedor.EvaluateTangent(T(d));
+            Vector3 tg = Contenedor.EvaluateTangent(T(d));
             tg.y = 0f;
             return tg.sqrMagnitude > 1e-8f ? tg.normalized : Vector3.forward;
         }

@@ -369,7 +369,7 @@ namespace Paseo
             ficha.sizeDelta = new Vector2(430f, 0f);
             Fondo(ficha, Papel);
 
-            ((HorizontalOrVerticalLayoutGroup)Grupo<VerticalLayoutGroup>(ficha, 4, new RectOffset(20, 20, 16, 16))).childForceExpandWidth = true;
+            Grupo<VerticalLayoutGroup>(ficha, 4, new RectOffset(20, 20, 16, 16)).childForceExpandWidth = true;
             ficha.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 
             // All seven lines start empty and are filled in by MostrarPieza.

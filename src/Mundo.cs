@@ -65,7 +65,6 @@ namespace Paseo
             // direction and the path runs through it.
             Vector3 p = camino.Posicion(1.5f);
             Vector3 dir = camino.Direccion(1.5f);
-            camino.Izquierda(1.5f);
 
             Transform a = new GameObject("entrada").transform;
             a.SetParent(raiz, false);
@@ -236,10 +235,10 @@ namespace Paseo
             surf.BuildNavMesh();
 
             // Andar por el pasto cuesta más: el camino siempre gana el trazado.
-            UnityEngine.AI.NavMesh.SetAreaCost(0, CostoPasto);
+            NavMesh.SetAreaCost(0, CostoPasto);
             // Area costs are global across all NavMeshes. With grass at 3 and AreaCamino at 1, a
             // metre of grass costs as much as three metres of path.
-            UnityEngine.AI.NavMesh.SetAreaCost(AreaCamino, 1f);
+            NavMesh.SetAreaCost(AreaCamino, 1f);
             return surf;
         }
     }
