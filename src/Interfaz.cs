@@ -20,9 +20,9 @@ namespace Paseo
         /// of the mode, angle and stop buttons.
         /// </summary>
         private static readonly Color Papel = new Color(0.98f, 0.976f, 0.965f, 0.95f);
-        private static readonly Color Tinta = new Color(0.094f, 0.09f, 0.106f);
+        private static readonly Color Tinta = Formas.Tinta;
         private static readonly Color Gris  = new Color(0.4f, 0.39f, 0.42f);
-        private static readonly Color Rojo  = new Color(0.867f, 0.192f, 0.153f);
+        private static readonly Color Rojo  = Formas.Rojo;
         private static readonly Color Claro = new Color(0.93f, 0.92f, 0.9f);
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace Paseo
 			piso.AddComponent<MeshCollider>().sharedMesh = piso.GetComponent<MeshFilter>().sharedMesh;
 			var modificador = piso.AddComponent<Unity.AI.Navigation.NavMeshModifier>();
 			modificador.overrideArea = true;
-			modificador.area = 4;
+			modificador.area = Mundo.AreaCamino;
 		}
 
 		void Marca()

@@ -772,7 +772,7 @@ namespace Paseo
 
             if (Pieza != null)
             {
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < Angulos.Length; i++)
                     if (k[Key.Digit1 + i].wasPressedThisFrame || k[Key.Numpad1 + i].wasPressedThisFrame)
                         PonerAngulo(i);
                 if (k.fKey.wasPressedThisFrame) DarVuelta();
