@@ -259,11 +259,11 @@ namespace Paseo
 			var madera = mat.Color(new Color(0.24f, 0.24f, 0.26f), 0.3f);
 			for (int i = 0; i < puestos.Count; i++)
 			{
-				var linea = Datos.piezas[i];
-				float alto = linea.clase == "sticker" ? 2.1f : 1.45f;
+				var obra = Datos.piezas[i];
+				float alto = obra.clase == "sticker" ? 2.1f : 1.45f;
 				var p = puestos[i];
 				var rot = Formas.MirandoA(p, Punto) * Quaternion.Euler(0f, (float)(azar.NextDouble() * 40.0 - 20.0), 0f);
-				var pieza = Nueva(linea, Estilo.Cuerpo, alto, alto * 0.13f, transform, p + Vector3.up * 0.1f, rot);
+				var pieza = Nueva(obra, Estilo.Cuerpo, alto, alto * 0.13f, transform, p + Vector3.up * 0.1f, rot);
 				// Cada pieza sobre su peana.
 				Formas.Cubo(transform, p + Vector3.up * 0.05f, new Vector3(pieza.Ancho * 0.7f, 0.1f, alto * 0.13f + 0.3f), madera, true, rot);
 				// El atril queda delante y a un lado de la pieza.
@@ -339,8 +339,8 @@ namespace Paseo
 					foreach (float x in new[] { -0.22f, 0.22f })
 						Formas.Cubo(pieza.Raiz, new Vector3(x * pieza.Ancho, 0f, -0.01f), new Vector3(0.03f, 0.09f, 0.03f), huecoMadera, false);
 					pieza.ActualizarPartes();
-					var atrilD = haz - izq * 1.8f + dir * (tiro + (alta ? -0.27f : 0.27f));
-					Atril(pieza, atrilD, atrilD - izq * 2f, 0.86f);
+					var posAtril = haz - izq * 1.8f + dir * (tiro + (alta ? -0.27f : 0.27f));
+					Atril(pieza, posAtril, posAtril - izq * 2f, 0.86f);
 				}
 			}
 		}

@@ -108,25 +108,24 @@ namespace Paseo
             // Apenas separada del paspartú para no dejar entrever nada detrás; el borde queda
             // tapado por el listón, que suma su propio grosor a cada lado.
             var malla = Malla.Lamina(Datos, alto, 0.004f, out ancho);
-            float halfAncho = ancho * 0.5f, halfAlto = alto * 0.5f;
-            float L = halfAncho + margen, A = halfAlto + margen;
-            float anchoTotal = 2f * (L + liston), altoTotal = 2f * (A + liston);
+            float medioAncho = ancho * 0.5f + margen, medioAlto = alto * 0.5f + margen;
+            float anchoTotal = 2f * (medioAncho + liston), altoTotal = 2f * (medioAlto + liston);
             Alto = altoTotal;
             Ancho = anchoTotal;
 
             impresion = mat.Textura(Texturas.impresion, recorte: true, brillo: 0.35f);
-            var ficha = Formas.Objeto("lamina", contenido, malla, new[]
+            var lamina = Formas.Objeto("lamina", contenido, malla, new[]
             {
                 impresion,
                 mat.Textura(Texturas.silueta, recorte: true, brillo: 0.4f),
                 mat.Textura(Texturas.dorso, recorte: true, brillo: 0.25f),
                 mat.ColorLamina(Formas.Vinilo, brillo: 0.3f),
             });
-            ficha.transform.localPosition = new Vector3(0f, liston + margen, -0.008f);
+            lamina.transform.localPosition = new Vector3(0f, liston + margen, -0.008f);
 
             var blanco = new Color(0.95f, 0.94f, 0.9f);
             var madera = new Color(0.3f, 0.21f, 0.15f);
-            Formas.Objeto("paspartu", contenido, Malla.Plano(L * 2f, A * 2f, 0.5f, py: 0f),
+            Formas.Objeto("paspartu", contenido, Malla.Plano(medioAncho * 2f, medioAlto * 2f, 0.5f, py: 0f),
                 new[] { mat.ColorLamina(blanco, brillo: 0.05f) }).transform.localPosition = new Vector3(0f, liston, 0f);
             var marco = mat.ColorLamina(madera, 0.45f);
             Formas.Cubo(contenido, new Vector3(0f, altoTotal * 0.5f, 0.009f),
@@ -143,9 +142,9 @@ namespace Paseo
                 new Vector3(anchoTotal, liston, relieve), marco, false);
 
             // La ficha del dorso, detrás de la lámina.
-            var ficha2 = Formas.Objeto("ficha-del-dorso", contenido, Malla.Dorso(Datos, alto * 0.8f),
+            var fichaDelDorso = Formas.Objeto("ficha-del-dorso", contenido, Malla.Dorso(Datos, alto * 0.8f),
                 new[] { mat.Textura(Texturas.dorso, recorte: true, brillo: 0.2f) });
-            ficha2.transform.localPosition = new Vector3(0f, liston + margen + alto * 0.1f, 0.0155f);
+            fichaDelDorso.transform.localPosition = new Vector3(0f, liston + margen + alto * 0.1f, 0.0155f);
 
             if (Datos.animado && Datos.cuadros > 1)
             {
